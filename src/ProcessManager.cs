@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 
 namespace NEvolutionMetrics
 {
@@ -14,6 +15,9 @@ namespace NEvolutionMetrics
             // Quoting the path keeps spaces in it intact; arguments are appended unquoted, so
             // callers must quote them.
             startInfo.Arguments = " /C \"" + ExecutablePath + "\" " + Arguments;
+            // Mono splits the arguments by shell rules, which drop a backslash, so its paths take
+            // the system's own separator there.
+            if (Path.DirectorySeparatorChar != '\\') startInfo.Arguments = startInfo.Arguments.Replace('\\', Path.DirectorySeparatorChar);
             startInfo.RedirectStandardOutput = false;
             startInfo.WindowStyle = ProcessWindowStyle.Normal;
             startInfo.UseShellExecute = false;

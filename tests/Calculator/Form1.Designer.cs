@@ -1,0 +1,6 @@
+namespace Calculator
+{
+    partial class Form1
+    {
+    }
+}
