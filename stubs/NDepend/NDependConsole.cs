@@ -37,11 +37,12 @@ class NDependConsole
 
                 foreach (MethodInfo method in methods)
                 {
-                    string signature = method.Name + "(" + string.Join(",", method.GetParameters().Select(parameter => parameter.ParameterType.Name)) + ")";
+                    ParameterInfo[] parameters = method.GetParameters();
+                    string signature = method.Name + "(" + string.Join(",", parameters.Select(parameter => parameter.ParameterType.Name)) + ")";
                     MethodBody body = method.GetMethodBody();
                     rows.Add(new XElement("Row", new XAttribute("Name", signature), new XAttribute("FullName", type.FullName + "." + signature),
                         new XElement("CC", "-"), new XElement("Ca", "-"), new XElement("Ce", "-"), new XElement("MethodLevel", "-"),
-                        new XElement("LOC", "-"), new XElement("LOComment", "-"), new XElement("Parameters", method.GetParameters().Length),
+                        new XElement("LOC", "-"), new XElement("LOComment", "-"), new XElement("Parameters", parameters.Length),
                         new XElement("Variables", body == null ? 0 : body.LocalVariables.Count), new XElement("PercentageComment", "-"), new XElement("MethodRank", "-")));
                 }
             }
