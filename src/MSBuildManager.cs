@@ -19,7 +19,7 @@ namespace NEvolutionMetrics
 
             foreach (int svnRevisionNo in Config.SvnRevisionNos)
             {
-                string args = FileManager.Directories.Builds.FullName + "\\" + svnRevisionNo.ToString() + "\\" + Config.BuildFileRelativePath + " /nologo /t:Rebuild " + verbose;
+                string args = "\"" + FileManager.Directories.Builds.FullName + "\\" + svnRevisionNo.ToString() + "\\" + Config.BuildFileRelativePath + "\" /nologo /t:Rebuild " + verbose;
                 ProcessManager.StartProcess(Config.MSBuildExecutablePath, args,true);
                 Console.WriteLine(DateTime.Now.ToString() + " - Revision no. " + svnRevisionNo.ToString() + " built");
             }

@@ -204,7 +204,7 @@ namespace NEvolutionMetrics
                 //launch NDepend        
                 string verbose = " /silent";
                 if (Config.VerboseMode) verbose = "";
-                string args = FileManager.Directories.NDependProjectFiles.FullName + "\\" +  svnRevisionNo.ToString() + ".xml" + verbose;
+                string args = "\"" + FileManager.Directories.NDependProjectFiles.FullName + "\\" +  svnRevisionNo.ToString() + ".xml\"" + verbose;
                 ProcessManager.StartProcess(Config.NDependConsoleExecutablePath, args,true);
                 Console.WriteLine();
                 Console.WriteLine(DateTime.Now.ToString() + " - NDepend analysis completed for Revision " + svnRevisionNo.ToString());

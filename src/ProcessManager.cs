@@ -13,11 +13,13 @@ namespace NEvolutionMetrics
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = "cmd.exe";
             // Quoting the path keeps spaces in it intact; arguments are appended unquoted, so
-            // callers must quote them.
-            startInfo.Arguments = " /C \"" + ExecutablePath + "\" " + Arguments;
-            // Mono splits the arguments by shell rules, which drop a backslash, so its paths take
-            // the system's own separator there.
-            if (Path.DirectorySeparatorChar != '\\') startInfo.Arguments = startInfo.Arguments.Replace('\\', Path.DirectorySeparatorChar);
+            // callers must quote them. cmd.exe strips the first and the last quote of a command
+            // line that holds more than two, so the whole command is quoted once more.
+            startInfo.Arguments = " /C \"\"" + ExecutablePath + "\" " + Arguments + "\"";
+            // Mono splits the arguments by shell rules itself, which drop a backslash and would join
+            // the outer quotes to the words beside them, so there its paths take the system's own
+            // separator and the outer quotes are left out.
+            if (Path.DirectorySeparatorChar != '\\') startInfo.Arguments = (" /C \"" + ExecutablePath + "\" " + Arguments).Replace('\\', Path.DirectorySeparatorChar);
             startInfo.RedirectStandardOutput = false;
             startInfo.WindowStyle = ProcessWindowStyle.Normal;
             startInfo.UseShellExecute = false;
@@ -25,6 +27,7 @@ namespace NEvolutionMetrics
             Process process = Process.Start(startInfo);
 
             if (WaitForExit) { process.WaitForExit(); }
+            process.Close();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace NEvolutionMetrics
             foreach (int svnRevisionNo in Config.SvnRevisionNos)
             {
                 string args = "checkout " + Config.SvnRepositoryURL + " ";
-                args += FileManager.Directories.Builds.FullName + "\\" + svnRevisionNo.ToString();
+                args += "\"" + FileManager.Directories.Builds.FullName + "\\" + svnRevisionNo.ToString() + "\"";
                 args += verbose;
                 args += " -r " + svnRevisionNo.ToString();
                 // When a password is configured it travels on the command line of the checkout
@@ -47,7 +47,7 @@ namespace NEvolutionMetrics
             Console.WriteLine();
             string args = " log " + Config.SvnRepositoryURL + " -v --xml ";
             args += GetUsernameArg() + GetPasswordArg();
-            args += " > " + FileManager.Directories.Results.FullName + "\\" + logFileName;
+            args += " > \"" + FileManager.Directories.Results.FullName + "\\" + logFileName + "\"";
             ProcessManager.StartProcess(Config.SvnExecutablePath, args,true);
             Console.WriteLine(DateTime.Now.ToString() + " - Svn log file created");
             Console.WriteLine();
@@ -131,6 +131,7 @@ namespace NEvolutionMetrics
             finally
             {
                 if (reader != null) reader.Close();
+                SvnLogFile.Close();
             }
 
             Console.WriteLine(DateTime.Now.ToString() + " - Svn log data collected in database");
@@ -164,9 +165,9 @@ namespace NEvolutionMetrics
             string Name = tokens[0];
 
             string[] tokensPath = Path.Split('/');
-            // Assumes at least three path segments; for "/trunk/Proj/File.cs" the split gives "",
-            // "trunk", "Proj" and the project is "Proj", while a shorter path throws.
-            string Project = tokensPath[2];
+            // For "/trunk/Proj/File.cs" the split gives "", "trunk", "Proj" and the project is "Proj";
+            // a file at the repository root, such as "/File.cs", has no project.
+            string Project = tokensPath.Length > 2 ? tokensPath[2] : "";
 
             string cmd = "Insert into change (RevisionNo, [Action], [Path], [FileExtension], [Filename], [Project], [Type]) VALUES (?, ?, ?, ?, ?, ?, ?)";
             DatabaseManager.ExecuteDatabaseCommand(cmd, RevisionNo, Action, Path, fileExtension, filename, Project, Name);

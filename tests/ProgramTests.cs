@@ -33,13 +33,13 @@ namespace NEvolutionMetrics.Tests
 
         internal static string Query(string folder, string sql)
         {
-            return Run("sqlite3", Path.Combine(folder, "Results", "Reports.mdb") + " \"" + sql + "\"").Trim().Replace("\n", ";");
+            return Run("sqlite3", "\"" + Path.Combine(folder, "Results", "Reports.mdb") + "\" \"" + sql + "\"").Trim().Replace("\n", ";");
         }
 
-        /// <summary>A working folder with the built Templates/ and config.xml, edited.</summary>
+        /// <summary>A working folder, with a space in its path, holding the built Templates/ and config.xml, edited.</summary>
         internal static string NewWorkingFolder(Func<string, string> editConfig)
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string folder = Path.Combine(Path.GetTempPath(), "Working folder " + Guid.NewGuid().ToString());
             Directory.CreateDirectory(Path.Combine(folder, "Templates"));
             foreach (string file in Directory.GetFiles(Path.Combine(Bin, "Templates")))
                 File.Copy(file, Path.Combine(folder, "Templates", Path.GetFileName(file)));
@@ -106,9 +106,11 @@ namespace NEvolutionMetrics.Tests
             string url = "file://" + repository + "/trunk";
             Run("svnadmin", "create " + repository);
             Run("svn", "import -q " + Path.Combine(Bin, "..", "..", "..", "Calculator") + " " + url + "/Calculator -m First --username alice");
-            Run("svn", "checkout -q " + url + " " + repository + "/wc");
-            string source = Path.Combine(repository, "wc", "Calculator", "Calculator.cs");
+            Run("svn", "checkout -q file://" + repository + " " + repository + "/wc");
+            string source = Path.Combine(repository, "wc", "trunk", "Calculator", "Calculator.cs");
             File.WriteAllText(source, File.ReadAllText(source).Replace("int m_Total;", "int m_Total;\n        public int Total() { return m_Total; }"));
+            File.WriteAllText(Path.Combine(repository, "wc", "Root.cs"), "class Root { }");
+            Run("svn", "add -q " + repository + "/wc/Root.cs");
             Run("svn", "commit -q " + repository + "/wc -m Second --username bob");
             string folder = NewWorkingFolder(config => config.Replace("file:///tmp/repository/trunk", url));
             string builds = Path.Combine(folder, "Results", "Builds");
@@ -122,10 +124,10 @@ namespace NEvolutionMetrics.Tests
             // Build releases
             Assert.True(File.Exists(Path.Combine(builds, "1", "Calculator", "bin", "Debug", "Calculator.dll")));
             Assert.True(File.Exists(Path.Combine(builds, "2", "Calculator", "bin", "Debug", "Calculator.dll")));
-            // Collect Svn log: designer, AssemblyInfo and non-source files are left out
+            // Collect Svn log: designer, AssemblyInfo and non-source files are left out, and a file at the root has no project
             Assert.Equal("1|alice;2|bob", Query(folder, "SELECT RevisionNo, Author FROM Revision ORDER BY RevisionNo"));
-            Assert.Equal("1|A|Calculator.cs|Calculator|Calculator;2|M|Calculator.cs|Calculator|Calculator",
-                Query(folder, "SELECT RevisionNo, Action, Filename, Project, Type FROM Change ORDER BY RevisionNo"));
+            Assert.Equal("1|A|Calculator.cs|Calculator|Calculator;2|A|Root.cs||Root;2|M|Calculator.cs|Calculator|Calculator",
+                Query(folder, "SELECT RevisionNo, Action, Filename, Project, Type FROM Change ORDER BY RevisionNo, Filename DESC"));
             // Create NDepend project files
             XmlDocument project = new XmlDocument();
             project.Load(Path.Combine(folder, "Results", "NDependProjectFiles", "2.xml"));
