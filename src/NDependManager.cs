@@ -233,12 +233,12 @@ namespace NEvolutionMetrics
                 ndxml.SelectSingleNode("NDepend/Dirs").AppendChild(newDirElement);
 
                 XmlNode AssembliesNode = ndxml.SelectSingleNode("NDepend/Assemblies");
-                foreach (string line in Config.NDependAssemblies)
+                foreach (string assemblyName in Config.NDependAssemblies)
                 {
                                    
-                    XmlElement assembliessElement = ndxml.CreateElement("Name");
-                    assembliessElement.InnerText = line;
-                    AssembliesNode.AppendChild(assembliessElement);
+                    XmlElement assemblyElement = ndxml.CreateElement("Name");
+                    assemblyElement.InnerText = assemblyName;
+                    AssembliesNode.AppendChild(assemblyElement);
 
                 }
 

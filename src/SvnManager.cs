@@ -79,7 +79,7 @@ namespace NEvolutionMetrics
             // rather than a file-not-found error.
             FileStream SvnLogFile = new FileStream(FileManager.Directories.Results.FullName + "\\" + logFileName, FileMode.OpenOrCreate,FileAccess.Read,FileShare.Read);
             int revisionNo;
-            string auhor;
+            string author;
             // Declared outside the loop, so an entry with an empty date reuses the previous
             // entry's date (or DateTime.MinValue for the first).
             DateTime checkinDate = new DateTime() ;
@@ -99,11 +99,11 @@ namespace NEvolutionMetrics
                         // Assumes author comes before date inside each logentry; an entry with no
                         // author element throws when its content is read.
                         reader.ReadToDescendant("author");
-                        auhor = reader.ReadElementContentAsString();
+                        author = reader.ReadElementContentAsString();
                         reader.ReadToNextSibling("date");
                         String CheckinDateString = reader.ReadElementContentAsString();
                         if (CheckinDateString.Length > 0) checkinDate = DateTime.Parse(CheckinDateString);
-                        InsertRevision(revisionNo, auhor, checkinDate);
+                        InsertRevision(revisionNo, author, checkinDate);
                         reader.ReadToNextSibling("paths");
                         // Only the first path is read here; the loop below reads its siblings, so
                         // every changed path of the revision gets its own row.
