@@ -73,9 +73,8 @@ namespace NEvolutionMetrics
         private static void GetNDependAssemblies()
         {
             XmlNodeList Assemblies = m_configDoc.DocumentElement.SelectNodes("NDepend/Assemblies/Name");
-            foreach (var node in Assemblies)
+            foreach (XmlNode xmlNode in Assemblies)
             {
-                XmlNode xmlNode = (XmlNode)node;
                 // InnerXml keeps any markup or entity escapes exactly as written in the config
                 // file.
                 NDependAssemblies.Add(xmlNode.InnerXml);
@@ -85,9 +84,8 @@ namespace NEvolutionMetrics
         private static void GetSvnRevisions()
         {
             XmlNodeList revisionNodes = m_configDoc.DocumentElement.SelectNodes("Svn/Releases/RevisionNo");
-            foreach (var node in revisionNodes)
+            foreach (XmlNode xmlNode in revisionNodes)
             {
-                XmlNode xmlNode = (XmlNode)node;
                 // Values that are not integers are silently dropped, so a mistyped revision is
                 // skipped rather than reported.
                 int IntVal = 0;

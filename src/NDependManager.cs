@@ -44,9 +44,8 @@ namespace NEvolutionMetrics
         /// </summary>
         static void ImportMetricsForMethods(int RevNo, XmlNodeList methodNodeList, XmlNodeList typeNodeList)
         {
-            foreach (var node in methodNodeList)
+            foreach (XmlNode methodNode in methodNodeList)
             {
-                XmlNode methodNode = (XmlNode)node;
                 string name = methodNode.Attributes["Name"].Value;
                 string fullName = methodNode.Attributes["FullName"].Value;
 
@@ -81,9 +80,8 @@ namespace NEvolutionMetrics
         /// </summary>
         static void ImportMetrics(int RevNo, XmlNodeList NodeList, string TableName, string MetricName)
         {
-            foreach (var node in NodeList)
+            foreach (XmlNode xmlNode in NodeList)
             {
-                XmlNode xmlNode = (XmlNode)node;
                 string cols = "([RevNo],";
                 string vals = RevNo.ToString() + ",";
 
