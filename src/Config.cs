@@ -88,11 +88,9 @@ namespace NEvolutionMetrics
             {
                 // Values that are not integers are silently dropped, so a mistyped revision is
                 // skipped rather than reported.
-                int IntVal = 0;
                 try
                 {
-                    IntVal = int.Parse(xmlNode.InnerXml);
-                    SvnRevisionNos.Add(IntVal);
+                    SvnRevisionNos.Add(int.Parse(xmlNode.InnerXml));
                 }
                 catch { }
 

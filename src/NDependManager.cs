@@ -95,13 +95,12 @@ namespace NEvolutionMetrics
                     string val = attribute.Value.Replace("'", "").Replace("%", "");
                     if (val == "-") val = "0";
                     string quote = "";
-                    float test;
 
                     // Values that parse as float are inserted bare and anything else is quoted, so
                     // a text attribute holding a number goes in unquoted.
                     try
                     {
-                        test = float.Parse(val);
+                        float.Parse(val);
                     }
                     catch
                     {
@@ -142,8 +141,7 @@ namespace NEvolutionMetrics
         {
             if (!FullName.Contains(".")) return FullName;
             
-            char[] separator = new char[1] { '.' };
-            string[] tokens = FullName.Split(separator);
+            string[] tokens = FullName.Split('.');
             return tokens[0];
         }
 
@@ -156,11 +154,9 @@ namespace NEvolutionMetrics
         {
             if (!MethodFullName.Contains(".")) return MethodFullName;
 
-            char[] separator = new char[1] { '.' };
-            string[] tokens = MethodFullName.Split(separator);
-            int length = tokens.Length;
+            string[] tokens = MethodFullName.Split('.');
 
-            int i = length - 2;
+            int i = tokens.Length - 2;
             while (!IsInTypeList(tokens[i]))
             {
                 i--;
@@ -175,7 +171,7 @@ namespace NEvolutionMetrics
             if (MethodFullNameSection.Length == 0) return false;
             // The segment is inlined into the XPath between single quotes, so a segment containing
             // an apostrophe breaks the query.
-            XmlNode TypeNode = m_ResultsDoc.DocumentElement.SelectSingleNode("TypesMetrics/TypeMetric["+"@TypeName='"+MethodFullNameSection+"']");
+            XmlNode TypeNode = m_ResultsDoc.DocumentElement.SelectSingleNode("TypesMetrics/TypeMetric[@TypeName='"+MethodFullNameSection+"']");
             return TypeNode != null;
         }
 
